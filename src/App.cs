@@ -37,7 +37,7 @@ namespace GarvaRia
             try {
                 using (WebClient client = new WebClient()) {
                     client.Encoding = System.Text.Encoding.UTF8;
-                    string content = client.DownloadString(DbUrl);
+                    string content = client.DownloadString(Environment.GetEnvironmentVariable("GARVARIA_DB_URL") ?? DbUrl);
                     // Blank lines are dropped before splitting, so a trailing newline adds no
                     // empty row; cells are split on plain commas with no quote handling.
                     var rows = content.Split('\n').Where(line => !string.IsNullOrWhiteSpace(line)).Select(r => r.Split(',')).ToList();
