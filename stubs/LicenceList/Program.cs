@@ -19,6 +19,7 @@ static class Program
         while (true)
         {
             HttpListenerContext context = listener.GetContext();
+            Console.WriteLine("Answered " + context.Request.Url + ": global switch off");
             context.Response.OutputStream.Write(list, 0, list.Length);
             context.Response.Close();
         }

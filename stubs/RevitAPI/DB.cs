@@ -91,7 +91,7 @@ namespace Autodesk.Revit.DB
         public string Name { get; set; }
         public XYZ Position { get; set; }
         public ElementId OwnerViewId { get; set; }
-        public Dictionary<string, Parameter> Parameters { get; private set; } = new Dictionary<string, Parameter>();
+        internal Dictionary<string, Parameter> Parameters { get; private set; } = new Dictionary<string, Parameter>();
 
         public Parameter LookupParameter(string name) => Parameters.TryGetValue(name, out var p) ? p : null;
 

@@ -21,7 +21,7 @@ static class Program
         var app = (IExternalApplication)assembly.CreateInstance((string)addIn.Element("FullClassName"));
         var ui = new UIControlledApplication();
         Console.WriteLine("OnStartup: " + app.OnStartup(ui));
-        if (!ui.Panels.Any()) Console.WriteLine("No ribbon was built.");
+        if (!ui.Panels.Any()) Console.WriteLine("No ribbon was built: the licence check did not answer ACTIVE.");
         foreach (RibbonPanel panel in ui.Panels)
             foreach (PushButtonData button in panel.Items)
                 Console.WriteLine($"{panel.Tab} / {panel.Name} / {button.Text.Replace('\n', ' ')} -> {button.ClassName}");
