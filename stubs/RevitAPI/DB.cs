@@ -33,7 +33,7 @@ namespace Autodesk.Revit.Creation
         internal Document(DB.Document document) { this.document = document; }
 
         public DB.DetailCurve NewDetailCurve(DB.View view, DB.Curve geometryCurve) =>
-            document.New(new DB.DetailCurve { OwnerViewId = view.Id, GeometryCurve = geometryCurve });
+            document.New(new DB.DetailCurve { OwnerViewId = view.Id });
     }
 }
 
@@ -158,10 +158,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class DetailCurve : Element
-    {
-        public Curve GeometryCurve { get; internal set; }
-    }
+    public class DetailCurve : Element { }
 
     public class View : Element
     {
