@@ -108,6 +108,6 @@ namespace GarvaRia
             } catch { id = "ID_ERR"; }
             return id;
         }
-        public Result OnShutdown(UIControlledApplication a) => Result.Succeeded;
+        public Result OnShutdown(UIControlledApplication application) => Result.Succeeded;
     }
 }

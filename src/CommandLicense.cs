@@ -10,7 +10,7 @@ namespace GarvaRia
     [Transaction(TransactionMode.Manual)]
     public class CommandLicense : IExternalCommand
     {
-        public Result Execute(ExternalCommandData d, ref string m, Autodesk.Revit.DB.ElementSet e)
+        public Result Execute(ExternalCommandData commandData, ref string message, Autodesk.Revit.DB.ElementSet elements)
         {
             string id = App.GetMachineId();
             string betaStatus = App.IsTier1Promoted ? "OPEN (Promo Active)" : "Restricted";
